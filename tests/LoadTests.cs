@@ -1,19 +1,13 @@
 using System;
-using SLTitleHelperLib;
 using SLTMTitleCommon;
-using SLTOOLKITLib;
 using SLTMTitleRunTime;
 using Xunit;
+using static Tests.Project;
 
 namespace Tests
 {
 	public class LoadTests
 	{
-		public static SLTitleRegionClass Engine(TitleObject title, int index)
-		{
-			return (SLTitleRegionClass)((SLTMTitleElement)((ISLTMTitleEnumElements)title).GetElement(index)).ScriptWrapper;
-		}
-
 		[Fact]
 		public void InitOnATargetLoadsEveryTitle()
 		{

@@ -2,8 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using SLTMTitleCommon;
 using SLTMTitleRunTime;
-using SLTOOLKITLib;
 using Xunit;
+using static Tests.Project;
 
 namespace Tests
 {
@@ -33,21 +33,16 @@ namespace Tests
 			p.Dispose();
 		}
 
-		static SLTitleRegionClass E(TitleObject title, int index)
-		{
-			return LoadTests.Engine(title, index);
-		}
-
 		[Fact]
 		public void StartStartsEveryRegionOnlyFromStopped()
 		{
 			pair.Start(100, 0);
-			Assert.Equal(2, E(pair, 0).Status);
-			Assert.Equal(2, E(pair, 1).Status);
+			Assert.Equal(2, Engine(pair, 0).Status);
+			Assert.Equal(2, Engine(pair, 1).Status);
 			Assert.Contains("stopped", Assert.Throws<COMException>(() => pair.Start(0, 0)).Message);
 			one.Start(-0.01, 0);
 			int current, rest, total, loop;
-			E(one, 0).GetPlayInfo(out current, out rest, out total, out loop);
+			Engine(one, 0).GetPlayInfo(out current, out rest, out total, out loop);
 			Assert.True(current >= 1);
 		}
 
@@ -60,8 +55,8 @@ namespace Tests
 			Assert.Equal(SLTMRunTimeStatus.SLTMStopped, one.Status);
 			pair.Start(0, 0);
 			pair.Stop(0, 0);
-			Assert.Equal(1, E(pair, 0).Status);
-			Assert.Equal(1, E(pair, 1).Status);
+			Assert.Equal(1, Engine(pair, 0).Status);
+			Assert.Equal(1, Engine(pair, 1).Status);
 		}
 
 		[Fact]
@@ -70,7 +65,7 @@ namespace Tests
 			lead.Loopped = true;
 			lead.Start(-1, 0);
 			lead.Stop(0, 0);
-			Assert.Equal(3, E(lead, 1).Status);
+			Assert.Equal(3, Engine(lead, 1).Status);
 			Assert.Equal(SLTMRunTimeStatus.SLTMRunning, lead.Status);
 		}
 
@@ -80,25 +75,25 @@ namespace Tests
 			lead.Start(0, 0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMRunning, lead.Status);
 			int current, rest, total, loop;
-			E(lead, 1).GetPlayInfo(out current, out rest, out total, out loop);
+			Engine(lead, 1).GetPlayInfo(out current, out rest, out total, out loop);
 			Assert.InRange(rest, 80000, 90001);
 			((TitleRegionRunTime)lead.Items[0]).Stop(0, 0);
-			Assert.Equal(1, E(lead, 1).Status);
+			Assert.Equal(1, Engine(lead, 1).Status);
 
 			lead.Start(0, 0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMRunning, lead.Status);
-			E(lead, 0).Abort(0);
+			Engine(lead, 0).Abort(0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMStopped, lead.Status);
-			Assert.Equal(1, E(lead, 1).Status);
+			Assert.Equal(1, Engine(lead, 1).Status);
 		}
 
 		[Fact]
 		public void AbortGoesOnPastAFailingRegion()
 		{
 			pair.Start(0, 0);
-			E(pair, 0).Init(null, null, 0);
+			Engine(pair, 0).Init(null, null, 0);
 			pair.Abort(0);
-			Assert.Equal(1, E(pair, 1).Status);
+			Assert.Equal(1, Engine(pair, 1).Status);
 			Assert.Equal((SLTMRunTimeStatus)(-1), pair.Status);
 		}
 
@@ -107,16 +102,16 @@ namespace Tests
 		{
 			pair.Start(-4000, 0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMFinished, pair.Status);
-			E(pair, 1).Abort(0);
+			Engine(pair, 1).Abort(0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMFinished, pair.Status);
-			E(pair, 1).Start(0, 0);
-			E(pair, 0).Abort(0);
+			Engine(pair, 1).Start(0, 0);
+			Engine(pair, 0).Abort(0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMRunning, pair.Status);
-			E(pair, 1).Start(-100000, 0);
+			Engine(pair, 1).Start(-100000, 0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMStopped, pair.Status);
 
-			E(lead, 0).Start(2500, 0);
-			E(lead, 1).Start(0, 0);
+			Engine(lead, 0).Start(2500, 0);
+			Engine(lead, 1).Start(0, 0);
 			Assert.Equal(SLTMRunTimeStatus.SLTMStarting, lead.Status);
 		}
 
@@ -127,18 +122,18 @@ namespace Tests
 			bool[] looped = { true, true, false, false };
 			for (int i = 0; i < modes.Length; i++)
 			{
-				E(pair, 0).Loopped = modes[i][0];
-				E(pair, 1).Loopped = modes[i][1];
+				Engine(pair, 0).Loopped = modes[i][0];
+				Engine(pair, 1).Loopped = modes[i][1];
 				Assert.Equal(looped[i], pair.Loopped);
 			}
-			E(lead, 1).Loopped = 1;
+			Engine(lead, 1).Loopped = 1;
 			Assert.False(lead.Loopped);
-			E(lead, 0).Loopped = 2;
+			Engine(lead, 0).Loopped = 2;
 			Assert.True(lead.Loopped);
 			pair.Loopped = true;
-			Assert.Equal(1, E(pair, 1).Loopped);
+			Assert.Equal(1, Engine(pair, 1).Loopped);
 			pair.Loopped = false;
-			Assert.Equal(0, E(pair, 0).Loopped);
+			Assert.Equal(0, Engine(pair, 0).Loopped);
 		}
 
 		[Fact]
@@ -146,13 +141,13 @@ namespace Tests
 		{
 			double current, rest, all;
 			bool loop;
-			E(pair, 1).LoadTask(p.Write("short.txt", 4));
-			E(pair, 0).Loopped = 2;
-			E(pair, 1).Loopped = 2;
+			Engine(pair, 1).LoadTask(p.Write("short.txt", 4));
+			Engine(pair, 0).Loopped = 2;
+			Engine(pair, 1).Loopped = 2;
 			pair.GetPlayInfo(out current, out rest, out all, out loop);
 			Assert.Equal(3600, all);
 			Assert.True(loop);
-			E(pair, 1).Loopped = 0;
+			Engine(pair, 1).Loopped = 0;
 			pair.GetPlayInfo(out current, out rest, out all, out loop);
 			Assert.Equal(4, all);
 			Assert.False(loop);
@@ -165,11 +160,11 @@ namespace Tests
 		public void AlphaAndInterpolate()
 		{
 			pair.Alpha = 100;
-			Assert.Equal(100, E(pair, 1).Alpha);
+			Assert.Equal(100, Engine(pair, 1).Alpha);
 			Assert.Equal(100, pair.Alpha);
 			pair.Interpolate(0, 0, 30);
-			Assert.Equal(30, E(pair, 0).Alpha);
-			Assert.Equal(30, E(pair, 1).Alpha);
+			Assert.Equal(30, Engine(pair, 0).Alpha);
+			Assert.Equal(30, Engine(pair, 1).Alpha);
 			Assert.Contains("256", Assert.Throws<ArgumentOutOfRangeException>(() => pair.Alpha = 256).Message);
 			Assert.Throws<ArgumentOutOfRangeException>(() => pair.Interpolate(0, 0, -1));
 		}

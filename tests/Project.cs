@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using SLTitleServerLib;
+using SLTOOLKITLib;
 using SLTMTitleCommon;
 using SLTMTitleRunTime;
 using Xunit;
@@ -49,6 +50,12 @@ namespace Tests
 		{
 			((ISLTMTitleRunTimeMgr3)Mgr).Init(FileName, Board);
 			return this;
+		}
+
+		/// <summary>The engine of a region, reached as the automation program does.</summary>
+		public static SLTitleRegionClass Engine(TitleObject title, int index)
+		{
+			return (SLTitleRegionClass)((SLTMTitleElement)((ISLTMTitleEnumElements)title).GetElement(index)).ScriptWrapper;
 		}
 
 		public TitleObject Title(int index)

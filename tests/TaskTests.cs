@@ -5,6 +5,7 @@ using LogotypeLib;
 using SLTMTitleCommon;
 using SLTMTitleRunTime;
 using Xunit;
+using static Tests.Project;
 
 namespace Tests
 {
@@ -31,7 +32,7 @@ namespace Tests
 		static int Total(TitleObject title, int index)
 		{
 			int current, rest, total, loop;
-			LoadTests.Engine(title, index).GetPlayInfo(out current, out rest, out total, out loop);
+			Engine(title, index).GetPlayInfo(out current, out rest, out total, out loop);
 			return total;
 		}
 

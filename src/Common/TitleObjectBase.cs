@@ -134,10 +134,14 @@ namespace SLTMTitleCommon
 		/// <summary>Without a chief: the longest task of the regions' engines.</summary>
 		public void CheckAndGetTaskInfo(string fileName, ref bool loop, ref uint hr, ref string errorMsg, ref double seconds)
 		{
-			if (!File.Exists(fileName))
+			try
+			{
+				File.OpenRead(fileName).Close();
+			}
+			catch (Exception ex)
 			{
 				hr = E_FAIL;
-				errorMsg = new FileNotFoundException(null, fileName).Message + " " + fileName;
+				errorMsg = ex.Message;
 				return;
 			}
 			foreach (TitleRegionBase region in Items)
