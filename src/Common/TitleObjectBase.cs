@@ -61,9 +61,10 @@ namespace SLTMTitleCommon
 			set
 			{
 				_fileName = value;
+				TitleRegionBase chief = GetChiefRegionForTask(value);
 				foreach (TitleRegionBase region in Items)
 				{
-					if (region.IRunTime != null && (!ChiefPresent || region == GetChiefRegionForTask(value)))
+					if (region.IRunTime != null && (chief == null || region == chief))
 					{
 						region.IRunTime.LoadTask(value);
 					}
