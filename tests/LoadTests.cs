@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using SLTMTitleCommon;
 using SLTMTitleRunTime;
 using Xunit;
@@ -38,7 +39,7 @@ namespace Tests
 			}
 		}
 
-		[Fact]
+		[ComActivationFact]
 		public void LoadsByBoardIndexEndInTheirErrorPath()
 		{
 			using (Project p = new Project(Project.TwoTitles))
@@ -56,6 +57,9 @@ namespace Tests
 					Assert.Equal(2, p.Lines.Count);
 					Assert.Contains("failed", p.Lines[1]);
 				}
+				guid = Guid.Empty;
+				Assert.ThrowsAny<Exception>(() => p.Mgr.CheckSoftwareID(7, 0, ref guid));
+				Assert.NotEqual(Guid.Empty, guid);
 			}
 		}
 
@@ -119,13 +123,27 @@ namespace Tests
 			using (Project p = new Project(Project.TwoTitles))
 			{
 				Assert.False(p.Mgr.CheckSoftwareID(7, p.Board));
-				Guid guid = Guid.Empty;
-				Assert.ThrowsAny<Exception>(() => p.Mgr.CheckSoftwareID(7, 0, ref guid));
-				Assert.NotEqual(Guid.Empty, guid);
 				p.Mgr.SetSoftwareID(7);
 				Assert.IsType<System.Security.SecurityException>(Assert.Throws<ProcessedException>(() => p.Load()).InnerException);
 				Assert.Equal(0, p.Mgr.NumObjects);
 				Assert.False(p.Mgr.CheckSoftwareID(7));
+			}
+		}
+	}
+
+	/// <summary>
+	/// A test that goes through COM activation by class id. Mono 6.8 and older (Debian's mono-devel
+	/// among them) abort the whole process when that activation fails instead of throwing, so
+	/// there the test is skipped.
+	/// </summary>
+	public class ComActivationFactAttribute : FactAttribute
+	{
+		public ComActivationFactAttribute()
+		{
+			string mono = (string)Type.GetType("Mono.Runtime")?.GetMethod("GetDisplayName", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			if (mono != null && new Version(mono.Split(' ')[0]) < new Version(6, 9))
+			{
+				Skip = "Mono " + mono + " aborts on a failed COM activation";
 			}
 		}
 	}
