@@ -60,6 +60,7 @@ namespace SLTMTitleRunTime
 							Abort(0);
 							evtBlock.WaitOne(1000);
 						}
+						evtBlock.Close();
 						// properties form
 						if (_form != null)
 						{
