@@ -75,11 +75,10 @@ namespace SLTMTitleRunTime
 				base.Init(_iTitleTarget, _iResourceHolder);
 
 				// setup the objects
-				foreach(TitleObjectBase toBase in this.Items)
+				foreach(TitleObject title in this.Items)
 				{
-					TitleObject to = (TitleObject) toBase;
 					// Each title checks the board size and can end loading here.
-					to.SetTitlingEngine(_iTitleServerTarget, _iTitleTarget, _iResourceHolder);
+					title.SetTitlingEngine(_iTitleServerTarget, _iTitleTarget, _iResourceHolder);
 				}
 			}
 			catch(ProcessedException)
@@ -294,8 +293,7 @@ namespace SLTMTitleRunTime
 
 		public void SetLogObject(object iUnknown)
 		{
-			SetLogginObjectInternal(iUnknown);
-			return;
+			SetLogObjectInternal(iUnknown);
 		}
 
 		public void SuppressWarningBoxes(bool suppress, bool ignoreWarning)

@@ -91,7 +91,7 @@ namespace SLTMTitleCommon
 			set { LocalizationManager.Inst.Culture = value; }
 		}
 
-		protected void SetLogginObjectInternal(object logObject)
+		protected void SetLogObjectInternal(object logObject)
 		{
 			TitleLog.LogObject = logObject as ISLTMTitleLog;
 		}
