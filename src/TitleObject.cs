@@ -320,11 +320,11 @@ namespace SLTMTitleRunTime
 							// Aggregation takes the highest enum value over the regions, except
 							// that once Finished is reached a later Stopped region does not
 							// replace it.
-							SLTMRunTimeStatus regionStat2 = (SLTMRunTimeStatus)System.Math.Max((int)retStat, (int)regionStat);
+							SLTMRunTimeStatus highestStat = (SLTMRunTimeStatus)System.Math.Max((int)retStat, (int)regionStat);
 							if ((retStat != SLTMRunTimeStatus.SLTMFinished) 
-								|| (regionStat2 != SLTMRunTimeStatus.SLTMStopped))
+								|| (highestStat != SLTMRunTimeStatus.SLTMStopped))
 							{
-								retStat = regionStat2;
+								retStat = highestStat;
 							}
 						}
 					}
@@ -454,8 +454,8 @@ namespace SLTMTitleRunTime
 
         public double GetTaskInfoNew(string fileName, out bool loop, out uint hr, out string errorMsg)
 		{
-			EMediaPresent emedpres;	// ignore
-			return GetTaskInfoEx(fileName, out loop, out hr, out errorMsg, out emedpres);
+			EMediaPresent mediaPresent;	// ignore
+			return GetTaskInfoEx(fileName, out loop, out hr, out errorMsg, out mediaPresent);
 		}
 
         public double GetTaskInfoEx(string fileName, out bool loop, out uint hr, out string errorMsg, out EMediaPresent mediaPresent)
@@ -552,13 +552,13 @@ namespace SLTMTitleRunTime
 			}
 			if (!ChiefPresent)
 			{
-				double restTimeMoreThan0 = 0;
-				double allDurationMoreThan0 = 0;
+				double loopAtFrameRestTime = 0;
+				double loopAtFrameDuration = 0;
 				loopped = false;
 				int iLoopped = 0;
 				// Set as soon as any region does not loop at a frame; its times then win over
 				// those of looping regions.
-				bool allRestTimeIsZero = false;
+				bool anyNotLoopAtFrame = false;
 				foreach(TitleRegionRunTime region in Items)
 				{
 					int currentTime = 0;
@@ -573,12 +573,12 @@ namespace SLTMTitleRunTime
 					{
 						// Times are in frames divided by the frame rate; the longest over regions
 						// is kept. 50 frames at 25 fps is 2 s.
-						restTimeMoreThan0 = Math.Max(restTimeMoreThan0, restTimeInThisRegion/FrameRate);
-						allDurationMoreThan0 = Math.Max(allDurationMoreThan0, allDurationInThisRegion/FrameRate);
+						loopAtFrameRestTime = Math.Max(loopAtFrameRestTime, restTimeInThisRegion/FrameRate);
+						loopAtFrameDuration = Math.Max(loopAtFrameDuration, allDurationInThisRegion/FrameRate);
 					}
 					else
 					{
-						allRestTimeIsZero = true;
+						anyNotLoopAtFrame = true;
 						restTime = Math.Max(restTime, restTimeInThisRegion/FrameRate);
 						allDuration = Math.Max(allDuration, allDurationInThisRegion/FrameRate);
 					}
@@ -590,10 +590,10 @@ namespace SLTMTitleRunTime
 				loopped = ((iLoopped & 2) !=0) || 
 					iLoopped == 4;
 				// Only when every region loops at a frame are the looping regions' times reported.
-				if (allRestTimeIsZero == false)
+				if (!anyNotLoopAtFrame)
 				{
-					restTime = restTimeMoreThan0;
-					allDuration = allDurationMoreThan0;
+					restTime = loopAtFrameRestTime;
+					allDuration = loopAtFrameDuration;
 				}
 				return;
 			}
@@ -616,16 +616,16 @@ namespace SLTMTitleRunTime
 			{
 				// Reports the alpha of the first region that supports alpha, not a minimum; with
 				// none it reports 255.
-				int minAlpha = maxAlpha;
+				int alpha = maxAlpha;
 				foreach(TitleRegionRunTime region in Items)
 				{
 					if (region.ICommonAlpha != null)
 					{
-						minAlpha = region.ICommonAlpha.Alpha;
+						alpha = region.ICommonAlpha.Alpha;
 						break;
 					}
 				}
-				return minAlpha;
+				return alpha;
 			}
 			set
 			{
@@ -663,17 +663,15 @@ namespace SLTMTitleRunTime
 				throw new ArgumentOutOfRangeException(paramName, toAlpha, msg);
 			}
 
-			int frame1;
 			// Both times are truncated to whole frames; regions without alpha support are skipped.
-			frame1 = (int)(tStart * FrameRate);
-			int frame2;
-			frame2 = (int)(tDuration * FrameRate);
+			int startFrame = (int)(tStart * FrameRate);
+			int durationFrames = (int)(tDuration * FrameRate);
 
 			foreach(TitleRegionRunTime region in Items)
 			{
 				if(region.ICommonAlpha != null)
 				{
-					region.ICommonAlpha.Interpolate(frame1, frame2, toAlpha);
+					region.ICommonAlpha.Interpolate(startFrame, durationFrames, toAlpha);
 				}
 			}
 		}
